@@ -140,11 +140,11 @@ namespace DCS_100_Control {
             TriggerChannel2 = new RelayCommand(x => Pulse_Channel2());
             TriggerChannel3 = new RelayCommand(x => Pulse_Channel3());
             ShowVOCommand = new RelayCommand(x => VoltageOverheadShown = true);
-            UpdateActiveDevices();
             GUI_Config cfg = ConfigurationLoader.LoadConfiguration();
             localPort = cfg.Port;
             remotePort = cfg.RemotePort;
             timeout = cfg.Timeout;
+            UpdateActiveDevices();
             PropertyChanged += DCSViewModel_PropertyChanged;
             OpenVoltageWindow = new RelayCommand(_ => {
                 // Uses the selected device's address, or the typed one when nothing is selected.
