@@ -167,14 +167,14 @@ namespace DCS_100_Control {
                 string folder = Path.GetTempPath();
                 string fileName = "ai_dcs_log.txt";
                 StreamWriter logger = File.AppendText(Path.Combine(folder, fileName));
-                string log = $"[{DateTime.Now.ToString("O")}]: {e.ToString()}\nStack Trace:\n{e.Exception.StackTrace}\n\n";
+                string log = $"[{DateTime.Now.ToString("O")}]: {e.Exception.Message}\nStack Trace:\n{e.Exception.StackTrace}\n\n";
                 logger.Write(log);
                 logger.Flush();
                 logger.Close();
-                MessageBox.Show($"Error {e} in application, log saved", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show($"Error {e.Exception.Message} in application, log saved", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             } catch (Exception) {
                 // Reached when the log cannot be written, and the user is still told of the error.
-                MessageBox.Show($"Error {e} in application, could not save log", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show($"Error {e.Exception.Message} in application, could not save log", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -190,11 +190,13 @@ namespace DCS_100_Control {
         }
             
         /// <summary>
-        /// Tick handler of the 100 ms debounce timer. It sends the latest level once and stops the
-        /// timer, so a slider drag produces one SetCurrent after input settles rather than one per
-        /// step. The limits the device returns then set the frequency bound.
+        /// Tick handler of the 100 ms debounce timer. It stops the timer and sends the latest level
+        /// once, so a slider drag produces one SetCurrent after input settles rather than one per
+        /// step, and a send that throws is not repeated. The limits the device returns then set the
+        /// frequency bound.
         /// </summary>
         private void setCurrentCH1(object origin, EventArgs e) {
+            ch1CurrentSender.Stop();
             ChannelLimits limits = light.SetCurrent(DCS_100.Channel.Channel1, chan1Lvl);
             if(limits.MaxTriggerFrequency != 0.0) {
                 Channel1_MaxFrequency = limits.MaxTriggerFrequency;
@@ -207,9 +209,9 @@ namespace DCS_100_Control {
                 // Hz branch above instead.
                 Channel1_MaxFrequency = 1.0 / ((limits.MinOffTime * 1.0e-6) + (Channel1_PulseWidth * 1.0e-6));
             }
-            ch1CurrentSender.Stop();
         }
         private void setCurrentCH2(object origin, EventArgs e) {
+            ch2CurrentSender.Stop();
             ChannelLimits limits = light.SetCurrent(DCS_100.Channel.Channel2, chan2Lvl);
             if (limits.MaxTriggerFrequency != 0.0) {
                 Channel2_MaxFrequency = limits.MaxTriggerFrequency;
@@ -218,9 +220,9 @@ namespace DCS_100_Control {
             } else {
                 Channel2_MaxFrequency = 1.0 / ((limits.MinOffTime * 1.0e-6) + (Channel2_PulseWidth * 1.0e-6));
             }
-            ch2CurrentSender.Stop();
         }
         private void setCurrentCH3(object origin, EventArgs e) {
+            ch3CurrentSender.Stop();
             ChannelLimits limits = light.SetCurrent(DCS_100.Channel.Channel3, chan3Lvl);
             if (limits.MaxTriggerFrequency != 0.0) {
                 Channel3_MaxFrequency = limits.MaxTriggerFrequency;
@@ -229,7 +231,6 @@ namespace DCS_100_Control {
             } else {
                 Channel3_MaxFrequency = 1.0 / ((limits.MinOffTime * 1.0e-6) + (Channel3_PulseWidth * 1.0e-6));
             }
-            ch3CurrentSender.Stop();
             
         }
         protected void RaisePropertyChanged(string propertyName) {
@@ -279,7 +280,9 @@ namespace DCS_100_Control {
             //if not connected preivously, connect
             if( light == null || ipStr != light.TargetIP || !light.IsConnected) {
                 try {
+                    DCS_100 previous = light;
                     light = new DCS_100(ipStr,remotePort);
+                    previous?.Disconnect();
                 } catch (ArgumentException ae) {
                     // The kind of failure is told apart only by the exception text. A message
                     // naming both "IP" and "port" takes the IP branch.
@@ -315,13 +318,13 @@ namespace DCS_100_Control {
                         light.Warning += WarningMessage;
                         light.Error += ErrorMessage;
                         try {
-                            this.UpdateConfiguration();
+                            await this.UpdateConfiguration();
                         }
                         catch ( Exception) {
                             // A failing refresh is tried once more, and a second exception goes on
                             // to the handlers below.
                             try {
-                                UpdateConfiguration();
+                                await UpdateConfiguration();
                             }catch(Exception) {
                                 throw;
                             }
@@ -377,7 +380,7 @@ namespace DCS_100_Control {
                 //If we are connected and try to connect again, just refresh the data.
                 //This catches button usage or re-connecting after a disconnect event.
                 try {
-                    this.UpdateConfiguration();
+                    await this.UpdateConfiguration();
                 } catch (Exception) {
                     // If refreshing an existing link fails, the instance is dropped so the next
                     // attempt builds a new connection.
@@ -402,7 +405,7 @@ namespace DCS_100_Control {
             
         }
 
-        private void ErrorMessage(object sender, RaldeRia.ErrorEventArgs e) {
+        private async void ErrorMessage(object sender, RaldeRia.ErrorEventArgs e) {
             // Timeouts do not end the connection. While the status is "Success", a full refresh
             // re-reads all values in case a command was lost.
             if (e.Message.Contains("timed out")) {
@@ -413,7 +416,7 @@ namespace DCS_100_Control {
                     if(ConnectionStatus == "Success") {
                         //We need to check all values here in case a timed out message dropped
                         //Otherwise we get a desync. 
-                        UpdateConfiguration();
+                        await UpdateConfiguration();
                     }
                 }catch(Exception) {
                     IsConnected = false;
@@ -1043,7 +1046,7 @@ namespace DCS_100_Control {
         /// Updates all configuration values in the object.
         /// Call this to make sure the light and software have the same values.
         /// </summary>
-        public async void UpdateConfiguration() {
+        public async Task UpdateConfiguration() {
             // Set before the first await so none of the assignments below sends a value back to
             // the device.
             DO_NOT_SEND = true;
@@ -1055,6 +1058,7 @@ namespace DCS_100_Control {
             }catch(Exception) {
                 IsConnected = false;
                 ConnectionStatus = $"Timed out at {DateTime.Now.ToString()}";
+                DO_NOT_SEND = false;
                 return;
             }
 #region Channel 1
@@ -1150,6 +1154,7 @@ namespace DCS_100_Control {
             // Must come after every assignment above, since each channel property change sets
             // Unsaved through DCSViewModel_PropertyChanged.
             Unsaved = false;
+            UnsavedMessage = "(unsaved)";
             DO_NOT_SEND = false;
         }
 
@@ -1225,11 +1230,10 @@ namespace DCS_100_Control {
             Unsaved = false;
             UnsavedMessage = "(unsaved)";
         }
-        public void LoadProfile() {
+        public async void LoadProfile() {
             light.LoadProfile(ActiveProfile);
-            // UpdateConfiguration returns at its first await, so the next line runs before the
-            // refreshed values arrive. The refresh clears Unsaved again when it finishes.
-            UpdateConfiguration();
+            // The next line runs once the refreshed values have arrived.
+            await UpdateConfiguration();
             Unsaved = false;
         }
         public void ShowDeviceManager() {
