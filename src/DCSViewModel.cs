@@ -337,10 +337,10 @@ namespace DCS_100_Control {
                             DisconnectionString = "";
                             // Attached only after a successful connect. A lost link then clears
                             // IsConnected and records the time of the loss.
-                            light.Disconnection += (object x, DisconnectEventArgs y) => {
+                            light.Disconnection += (object sender, DisconnectEventArgs e) => {
                                 IsConnected = false;
                                 ConnectionStatus = "Disconnected";
-                                DisconnectionString = $"Lost connection at {y.IncidentTime}";
+                                DisconnectionString = $"Lost connection at {e.IncidentTime}";
                             };
                             // PDS102 devices label their channels "Output" and enable the controls
                             // bound to Is103.
@@ -1272,17 +1272,17 @@ namespace DCS_100_Control {
                 // renamed entry, with DO_NOT_SEND kept set meanwhile. Example: 3 goes to 4 and
                 // back, 0 goes to 1, and 6 wraps to 0.
                 DO_NOT_SEND = true;
-                byte i = ActiveProfile;
-                if (i == 0) {
+                byte profile = ActiveProfile;
+                if (profile == 0) {
                     ActiveProfile = 1;
-                }else if (i == 6) {
+                }else if (profile == 6) {
                     ActiveProfile = 0;
                 }else {
-                    ActiveProfile = (byte)(i + 1);
+                    ActiveProfile = (byte)(profile + 1);
                 }
                 // Restoring the index also sets "(not loaded)" and Unsaved through the
                 // ActiveProfile setter.
-                ActiveProfile = i;
+                ActiveProfile = profile;
                 Thread.Sleep(5);
                 DO_NOT_SEND = false;
             }
