@@ -125,11 +125,11 @@ namespace DCS_100_Control {
             Application.Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
             // Each channel has its own 100 ms timer, used one-shot to debounce current changes.
             ch1CurrentSender.Interval = TimeSpan.FromMilliseconds(100);
-            ch1CurrentSender.Tick += new EventHandler(setCurrentCH1);
+            ch1CurrentSender.Tick += setCurrentCH1;
             ch2CurrentSender.Interval = TimeSpan.FromMilliseconds(100);
-            ch2CurrentSender.Tick += new EventHandler(setCurrentCH2);
+            ch2CurrentSender.Tick += setCurrentCH2;
             ch3CurrentSender.Interval = TimeSpan.FromMilliseconds(100);
-            ch3CurrentSender.Tick += new EventHandler(setCurrentCH3);
+            ch3CurrentSender.Tick += setCurrentCH3;
             GetDevicesCommand = new RelayCommand(x => UpdateActiveDevices());
             SaveProfileCommand = new RelayCommand(x => SaveProfile());
             LoadProfileCommand = new RelayCommand(x => LoadProfile());
@@ -167,7 +167,7 @@ namespace DCS_100_Control {
                 string folder = Path.GetTempPath();
                 string fileName = "ai_dcs_log.txt";
                 StreamWriter logger = File.AppendText(Path.Combine(folder, fileName));
-                string log = $"[{DateTime.Now.ToString("O")}]: {e.Exception.Message}\nStack Trace:\n{e.Exception.StackTrace}\n\n";
+                string log = $"[{DateTime.Now:O}]: {e.Exception.Message}\nStack Trace:\n{e.Exception.StackTrace}\n\n";
                 logger.Write(log);
                 logger.Flush();
                 logger.Close();
@@ -234,10 +234,9 @@ namespace DCS_100_Control {
             
         }
         protected void RaisePropertyChanged(string propertyName) {
-            PropertyChangedEventHandler handler = this.PropertyChanged;
+            PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null) {
-                var e = new PropertyChangedEventArgs(propertyName);
-                handler(this, e);
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
         private bool Set<T>(string propName, ref T backingStore, T value) {
@@ -318,7 +317,7 @@ namespace DCS_100_Control {
                         light.Warning += WarningMessage;
                         light.Error += ErrorMessage;
                         try {
-                            await this.UpdateConfiguration();
+                            await UpdateConfiguration();
                         }
                         catch ( Exception) {
                             // A failing refresh is tried once more, and a second exception goes on
@@ -380,7 +379,7 @@ namespace DCS_100_Control {
                 //If we are connected and try to connect again, just refresh the data.
                 //This catches button usage or re-connecting after a disconnect event.
                 try {
-                    await this.UpdateConfiguration();
+                    await UpdateConfiguration();
                 } catch (Exception) {
                     // If refreshing an existing link fails, the instance is dropped so the next
                     // attempt builds a new connection.
@@ -1030,9 +1029,9 @@ namespace DCS_100_Control {
 
 
             int prevSelect = SelectedIP; //save previous selection
-            Application.Current.Dispatcher.Invoke(new Action(() => dcsList.Clear()));//update list to show latest status
+            Application.Current.Dispatcher.Invoke(() => dcsList.Clear());//update list to show latest status
             foreach ( DCS_Information dev in devices) {
-                Application.Current.Dispatcher.Invoke(new Action(() => dcsList.Add(dev)));
+                Application.Current.Dispatcher.Invoke(() => dcsList.Add(dev));
             }
             // The selection is kept by index. It is restored only when still in range, and it may
             // then point at a different device if the order changed.
@@ -1057,7 +1056,7 @@ namespace DCS_100_Control {
                 conf = await Task.Run(() => light.GetConfiguration());
             }catch(Exception) {
                 IsConnected = false;
-                ConnectionStatus = $"Timed out at {DateTime.Now.ToString()}";
+                ConnectionStatus = $"Timed out at {DateTime.Now}";
                 DO_NOT_SEND = false;
                 return;
             }
@@ -1160,11 +1159,11 @@ namespace DCS_100_Control {
 
         public void FaultMessage(object sender, FaultEventArgs fe) {
             string msg = $"Channel {(int)fe.FaultedChannel} has a fault.\n" +
-                $"This can mean any of these conditions are present:\n" +
-                $"- Controller over voltage\n" +
-                $"- Controller is over temperature\n" +
-                $"- Channel is disconnected\n" +
-                $"- Channel is over current";
+                "This can mean any of these conditions are present:\n" +
+                "- Controller over voltage\n" +
+                "- Controller is over temperature\n" +
+                "- Channel is disconnected\n" +
+                "- Channel is over current";
 
             bool showMessage = true;
             // Every fault marks its channel not OK, but the dialog appears only for the first
