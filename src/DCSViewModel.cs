@@ -322,12 +322,7 @@ namespace DCS_100_Control {
                         catch ( Exception) {
                             // A failing refresh is tried once more, and a second exception goes on
                             // to the handlers below.
-                            try {
-                                await UpdateConfiguration();
-                            }catch(Exception) {
-                                throw;
-                            }
-                            
+                            await UpdateConfiguration();
                         }
                         
                         RaisePropertyChanged("IsConnected");
