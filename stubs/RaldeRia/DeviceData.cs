@@ -17,9 +17,10 @@ namespace RaldeRia {
         public ushort ContinuousMaximum => 1500;
 
         /// <summary>
-        /// 10000 mA up to a 1000 us pulse, then falling with the width, but not below 1500 mA.
+        /// 10000 mA up to a 1000 us pulse, then falling with the width, but not below the continuous
+        /// maximum.
         /// </summary>
-        public ushort StrobeMaximum => (ushort)(PulseWidthMicros <= 1000 ? 10000 : Math.Max(1500, 10000u * 1000u / PulseWidthMicros));
+        public ushort StrobeMaximum => (ushort)(PulseWidthMicros <= 1000 ? 10000 : Math.Max(ContinuousMaximum, 10000u * 1000u / PulseWidthMicros));
 
         /// <summary>
         /// Above the continuous maximum, a pulse needs nine times its width off.
