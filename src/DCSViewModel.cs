@@ -276,7 +276,7 @@ namespace DCS_100_Control {
                 ipStr = dcsList[SelectedIP].IP_Address;
             }
             
-            //if not connected preivously, connect
+            //if not connected previously, connect
             if( light == null || ipStr != light.TargetIP || !light.IsConnected) {
                 try {
                     DCS_100 previous = light;
@@ -1200,7 +1200,7 @@ namespace DCS_100_Control {
         }
 
         /// <summary>
-        /// Converts a time number from microsconds into a best string representation for the light.
+        /// Converts a time number from microseconds into a best string representation for the light.
         /// </summary>
         /// <param name="micros">Micros input, must be 0 to 4294967295</param>
         /// <returns></returns>
